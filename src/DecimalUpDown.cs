@@ -1,0 +1,9 @@
+namespace Nortetro.FinanceExplorer
+{
+    internal class DecimalUpDown : UpDownBase
+    {
+        public DecimalUpDown()
+        {
+        }
+    }
+}

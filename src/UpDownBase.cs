@@ -1,0 +1,93 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace Nortetro.FinanceExplorer
+{
+    /// <summary>
+    /// Interaction logic for UpDownBase.xaml
+    /// </summary>
+    internal partial class UpDownBase : UserControl
+    {
+        private decimal currentValue;
+
+        public UpDownBase()
+        {
+            InitializeComponent();
+            
+            textBox.IsTabStop = false;
+            scrollBar.SmallChange = 1.0;
+        }
+
+        public double Minimum
+        {
+            get { return scrollBar.Minimum; }
+            set
+            {
+                InhibitEvents(true);
+                scrollBar.Minimum = value;
+                InhibitEvents(false);
+            }
+        }
+        public double Maximum
+        {
+            get { return scrollBar.Maximum; }
+            set
+            {
+                scrollBar.Maximum = value;
+            }
+        }
+
+        public decimal Value
+        {
+            get
+            {
+                return currentValue;
+            }
+            set
+            {
+                InhibitEvents(true);
+                textBox.Text = value.ToString();
+                scrollBar.Value = (double)value;
+                currentValue = value;
+                InhibitEvents(false);
+            }
+        }
+
+        public string Text
+        {
+            get { return textBox.Text; }
+        }
+
+        public event EventHandler<EventArgs> Spinned;
+        public event EventHandler<RoutedPropertyChangedEventArgs<decimal>> ValueChanged;
+
+        // Handler for the ValueChanged event of the scrollBar.
+        private void scrollBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            InhibitEvents(true);
+            // Display the new value in the text box.
+            this.textBox.Text = e.NewValue.ToString();
+            InhibitEvents(false);
+            OnValueChangedChangeValue((decimal)e.NewValue);
+        }
+
+        private void InhibitEvents(bool inhibit)
+        {
+            if (inhibit)
+                scrollBar.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(scrollBar_ValueChanged);
+            else
+                scrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(scrollBar_ValueChanged);
+        }
+
+        private void OnValueChangedChangeValue(decimal newValue)
+        {
+            decimal oldValue = currentValue;
+            currentValue = newValue;
+            if (ValueChanged != null)
+                ValueChanged(this, new RoutedPropertyChangedEventArgs<decimal>(oldValue, newValue));
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Nortetro.FinanceExplorer
+{
+    class ViewState
+    {
+        public double[] ColumnWidths;
+    }
+}
