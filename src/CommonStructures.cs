@@ -93,6 +93,15 @@ namespace Nortetro.FinanceExplorer
         // calculated columns
         public const int Balance = 6;
     }
+
+    /// <summary>
+    /// The group-footer columns of the budget: the budgeted sum and the actual sum.
+    /// </summary>
+    internal enum Column
+    {
+        PartPremium = COL_BUDGET.Budgeted,
+        WholePremium = COL_BUDGET.Actual
+    }
     #endregion
 
     internal static class Globals

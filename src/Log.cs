@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Nortetro.Data;
 using System.Text;
 
 namespace Nortetro.FinanceExplorer {
