@@ -13,6 +13,7 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
 [assembly: System.Runtime.InteropServices.ComVisible(false)]
+[assembly: InternalsVisibleTo("FinanceExplorer.Tests")]
 
 // Version information for an assembly consists of the following four values:
 //
