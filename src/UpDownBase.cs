@@ -66,6 +66,8 @@ namespace Nortetro.FinanceExplorer
         // Handler for the ValueChanged event of the scrollBar.
         private void scrollBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            Spinned?.Invoke(this, EventArgs.Empty);
+
             InhibitEvents(true);
             // Display the new value in the text box.
             this.textBox.Text = e.NewValue.ToString();
@@ -73,12 +75,35 @@ namespace Nortetro.FinanceExplorer
             OnValueChangedChangeValue((decimal)e.NewValue);
         }
 
+        // Handler for the TextChanged event of the textBox: a typed value becomes the value, and
+        // unparsable text still raises ValueChanged so listeners can check the text.
+        private void textBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            decimal newValue;
+            if (!decimal.TryParse(textBox.Text, out newValue))
+            {
+                OnValueChangedChangeValue(currentValue);
+                return;
+            }
+
+            InhibitEvents(true);
+            scrollBar.Value = (double)newValue;
+            InhibitEvents(false);
+            OnValueChangedChangeValue(newValue);
+        }
+
         private void InhibitEvents(bool inhibit)
         {
             if (inhibit)
+            {
                 scrollBar.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(scrollBar_ValueChanged);
+                textBox.TextChanged -= textBox_TextChanged;
+            }
             else
+            {
                 scrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(scrollBar_ValueChanged);
+                textBox.TextChanged += textBox_TextChanged;
+            }
         }
 
         private void OnValueChangedChangeValue(decimal newValue)

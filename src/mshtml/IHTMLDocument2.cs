@@ -7,6 +7,7 @@ namespace mshtml
     [TypeIdentifier]
     [ComImport]
     [Guid("332c4425-26cb-11d0-b483-00c04fd90119")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLDocument2 : IHTMLDocument
     {
         [DispId(1065)]
