@@ -48,10 +48,19 @@ namespace Nortetro.FinanceExplorer
         public Database()
         {
             string connString = GetDatabasePath();
+            bool isNew = !File.Exists(connString);
+            if (isNew)
+            {
+                CreateDatabase(connString);
+            }
             File.Copy(connString, connString + ".bak", true);
             conn.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + connString;
             conn.Open();
 
+            if (isNew)
+            {
+                CreateTables();
+            }
             UpgradeSchema();
 
             mGrid = Globals.frmController.Grid;
@@ -68,6 +77,30 @@ namespace Nortetro.FinanceExplorer
             {
                 return MLPath.GetFullPath(@"db\mfe.mdb");
             }
+        }
+
+        /// <summary>
+        /// Creates an empty Jet 4.0 database file, and its folder.
+        /// </summary>
+        private static void CreateDatabase(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+
+            dynamic catalog = Activator.CreateInstance(Type.GetTypeFromProgID("ADOX.Catalog"));
+            catalog.Create("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path);
+            catalog.ActiveConnection.Close();
+        }
+
+        /// <summary>
+        /// Creates the base tables as they stand at schema version 0, for UpgradeSchema to bring up to date.
+        /// </summary>
+        private void CreateTables()
+        {
+            Execute("CREATE TABLE Account ([Description] TEXT(50), [AccountID] TEXT(50), [OpeningBalance] CURRENCY DEFAULT 0, [CurrentBalance] CURRENCY DEFAULT 0, [Sequence] AUTOINCREMENT, [Type] TEXT(50), CONSTRAINT PrimaryKey PRIMARY KEY([Sequence]))");
+            Execute("CREATE TABLE Budget ([Category] TEXT(50), [Amount] CURRENCY DEFAULT 0, [Sequence] AUTOINCREMENT, [Year] LONG, [Period] LONG, [CategoryGroup] TEXT(50), CONSTRAINT PrimaryKey PRIMARY KEY([Sequence]))");
+            Execute("CREATE TABLE Trans ([PostDate] DATETIME, [Description] TEXT(50), [Amount] CURRENCY DEFAULT 0, [CheckID] TEXT(50), [Category] TEXT(50), [PayeeName] TEXT(255), [AccountID] TEXT(50), [Year] LONG, [Period] LONG, [FITID] TEXT(255), [Sequence] LONG, [SubSequence] LONG DEFAULT 0, CONSTRAINT PrimaryKey PRIMARY KEY([Sequence], [SubSequence]))");
+            Execute("CREATE TABLE Investment ([StockSymbol] TEXT(50), [StockName] TEXT(50), [PurchaseDate] DATETIME, [PurchasePrice] CURRENCY DEFAULT 0, [Quantity] CURRENCY DEFAULT 0, [LastPrice] CURRENCY DEFAULT 0, [Total] CURRENCY DEFAULT 0, [AccountID] TEXT(50), [Sequence] AUTOINCREMENT, CONSTRAINT PrimaryKey PRIMARY KEY([Sequence]))");
+            Execute("CREATE TABLE Loan ([Description] TEXT(50), [OriginalAmount] CURRENCY DEFAULT 0, [PaidAmount] CURRENCY DEFAULT 0, [InterestRate] SINGLE DEFAULT 0, [AccountID] TEXT(50), [Sequence] AUTOINCREMENT)");
         }
 
         private void UpgradeSchema()
