@@ -1,4 +1,3 @@
-using System.Globalization;
 using Nortetro.FinanceExplorer;
 using Xunit;
 
@@ -9,16 +8,7 @@ namespace FinanceExplorer.Tests
         [Fact]
         public void PointSeparatedAmountParsesUnderCommaCulture()
         {
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
-                Assert.Equal(-1234.56m, currency.Parse("-1234.56", "."));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            Culture.Run("de-DE", () => Assert.Equal(-1234.56m, currency.Parse("-1234.56", ".")));
         }
     }
 }

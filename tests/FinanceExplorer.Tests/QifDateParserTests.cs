@@ -10,16 +10,7 @@ namespace FinanceExplorer.Tests
         // The parser takes its formats and TwoDigitYearMax from the culture it first runs under.
         private static void InUnitedStates(Action test)
         {
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("en-US");
-            try
-            {
-                test();
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            Culture.Run("en-US", test);
         }
 
         [Fact]
