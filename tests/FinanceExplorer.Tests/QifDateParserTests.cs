@@ -7,16 +7,12 @@ namespace FinanceExplorer.Tests
 {
     public class QifDateParserTests
     {
-        // The parser takes its formats and TwoDigitYearMax from the culture it first runs under.
-        private static void InUnitedStates(Action test)
-        {
-            Culture.Run("en-US", test);
-        }
-
+        // The parser takes its formats and TwoDigitYearMax from the culture it first runs under,
+        // so each test pins the one its cases assume.
         [Fact]
         public void ApostropheYearsFallOnEitherSideOfTwoDigitYearMax()
         {
-            InUnitedStates(() =>
+            Culture.Run("en-US", () =>
             {
                 int max = CultureInfo.CurrentCulture.Calendar.TwoDigitYearMax;
                 int lastOfCentury = max % 100;
@@ -30,7 +26,7 @@ namespace FinanceExplorer.Tests
         [Fact]
         public void FourDigitAndIsoDatesParse()
         {
-            InUnitedStates(() =>
+            Culture.Run("en-US", () =>
             {
                 Assert.Equal(new DateTime(2010, 1, 2), QifDateParser.Parse("1/2/2010"));
                 Assert.Equal(new DateTime(2010, 1, 2), QifDateParser.Parse("2010-01-02"));
@@ -40,7 +36,7 @@ namespace FinanceExplorer.Tests
         [Fact]
         public void UnparsableTextFailsAndParsesAsToday()
         {
-            InUnitedStates(() =>
+            Culture.Run("en-US", () =>
             {
                 Assert.False(QifDateParser.TryParse("not a date", out _));
                 Assert.Equal(DateTime.Now.Date, QifDateParser.Parse("not a date"));
