@@ -233,6 +233,8 @@ namespace Nortetro.FinanceExplorer
 
             if (content is DatePicker datePicker) return datePicker.Text;
 
+            if (content is ComboBox comboBox) return comboBox.Text;
+
             return ((TextBlock)content).Text;
         }
 
