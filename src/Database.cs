@@ -36,6 +36,9 @@ namespace Nortetro.FinanceExplorer
         private const int Col_Trans_Period = 8;
         private const int Col_Trans_Sequence = 10;
 
+        private const int Col_Investment_Quantity = 4;
+        private const int Col_Investment_LastPrice = 5;
+        private const int Col_Investment_Total = 6;
         private const int Col_Investment_AccountID = 7;
         private const int Col_Loan_AccountID = 4;
 
@@ -288,6 +291,10 @@ namespace Nortetro.FinanceExplorer
 
                 case "Investment":
                     row[Col_Investment_AccountID] = Globals.View.GetAccountID();
+                    if (row[Col_Investment_LastPrice] != DBNull.Value && row[Col_Investment_Quantity] != DBNull.Value)
+                    {
+                        row[Col_Investment_Total] = (decimal)row[Col_Investment_LastPrice] * (decimal)row[Col_Investment_Quantity];
+                    }
                     break;
 
                 case "Loan":
@@ -614,7 +621,7 @@ namespace Nortetro.FinanceExplorer
             DataRow row = CloneRow(origTrans);
             row["Amount"] = amount2;
             row["SubSequence"] = subSequence2;
-            row["Description"] = TruncateString((string)row["Description"] + " (split #" + subSequence2.ToString(CultureInfo.InvariantCulture) + ")", 50);
+            row["Description"] = TruncateString(GetString(row["Description"]) + " (split #" + subSequence2.ToString(CultureInfo.InvariantCulture) + ")", 50);
             InsertRow("Trans", row);
         }
 
