@@ -40,7 +40,7 @@ namespace Nortetro.FinanceExplorer
 
             foreach (DataRow dr in dtQuotes.Rows)
             {
-                sInvestments += "<tr><td class='menuText'>" + (string)dr["StockSymbol"] + "</td><td class='menuText' align='right'>" + currency.Format((decimal)dr["LastPrice"]) + "</td></tr>\n";
+                sInvestments += "<tr><td class='menuText'>" + Database.GetString(dr["StockSymbol"]) + "</td><td class='menuText' align='right'>" + currency.Format((decimal)dr["LastPrice"]) + "</td></tr>\n";
             }
 
             // Home page

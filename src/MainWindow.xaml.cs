@@ -256,7 +256,7 @@ namespace Nortetro.FinanceExplorer
 				foreach(DataRow trans in table.Rows)
 				{
 					text += "\n\nDate: " + DateTimeToString(trans["PostDate"]);
-                    text += "\nDescription: " + (string)trans["Description"];
+                    text += "\nDescription: " + Database.GetString(trans["Description"]);
                     text += "\nAmount: " + currency.Format((decimal)trans["Amount"]);
 				}
 			}
@@ -441,6 +441,7 @@ namespace Nortetro.FinanceExplorer
 				// categorized before they are shown.
 				Importer.Import(dlg.FileName);
 				CategoryRules.RunRules();
+				view.Refresh();
 				TreeView.GetSelectedItem().BringIntoView();
 			}
 		}
@@ -491,7 +492,7 @@ namespace Nortetro.FinanceExplorer
 						DataTable table = Globals.db.Fill("SELECT StockSymbol FROM Investment");
                         foreach (DataRow row in table.Rows)
                         {
-                            string symbol = (string)row["StockSymbol"];
+                            string symbol = Database.GetString(row["StockSymbol"]);
                             stockQuote.SetSymbol(symbol);
 							// Symbols whose change reads "N/A" are skipped. For the rest,
 							// LastPrice is set to the quote and Total to the quote times Quantity.
@@ -522,7 +523,7 @@ namespace Nortetro.FinanceExplorer
 				// refresh grid and dashboard
 				if(view.GetView() == Views.Investment)
 				{
-					Grid.Refresh(0);
+					view.Refresh();
 				}
 				
 				if(view.GetView() == Views.Home)
