@@ -78,7 +78,7 @@ namespace Nortetro.FinanceExplorer
                 result = new double[split.Length];
                 for (var i = 0; i < split.Length; ++i)
                 {
-                    double.TryParse(split[i], out result[i]);
+                    double.TryParse(split[i], NumberStyles.Float, CultureInfo.InvariantCulture, out result[i]);
                 }
             }
             return result;
