@@ -164,6 +164,7 @@ namespace Nortetro.FinanceExplorer {
 			string page =
 				@"<html>" +
                     @"<head>" +
+						@"<meta http-equiv=""Content-Type"" content=""text/html; charset=utf-8"">" +
 						@"<style type=""text/css"">body, td { font-family: ""Tahoma""; font-size: x-small; vertical-align:top; } h1 {text-align:center;} h2 {text-align:center;} tr.AccountRow {background-color:LightGray;} @media print { tr.AccountRow td {border-bottom:1pt solid black;font-style:italic;} }</style>" +
 					 @"</head>" +
 					 @"<body>" +
