@@ -63,7 +63,7 @@ namespace Nortetro.FinanceExplorer
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Key.GetHashCode() ^ ViewID.GetHashCode();
         }
     }
 

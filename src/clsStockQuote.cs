@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 
 namespace Nortetro.FinanceExplorer
@@ -109,8 +110,8 @@ namespace Nortetro.FinanceExplorer
 			string szResult = OpenUrl(sURLToOpen);
 			string[] Items = szResult.Split(',');
 
-			//verify whether we have 12 elements. If not, something is wrong and reset the values.
-			if (Items.Length < 12)
+			//verify whether we have 12 elements and a readable price. If not, something is wrong and reset the values.
+			if (Items.Length < 12 || !decimal.TryParse(stripQuote(Items[1]), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out _))
 			{
 				ResetValues();
 				return;

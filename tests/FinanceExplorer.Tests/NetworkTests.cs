@@ -69,7 +69,7 @@ namespace FinanceExplorer.Tests
         }
 
         [Fact]
-        public void QuoteLineGivesQuoteAndShortLineResets()
+        public void QuoteLineGivesQuoteAndShortLineOrUnreadablePriceResets()
         {
             var proxy = WebRequest.DefaultWebProxy;
             try
@@ -90,6 +90,16 @@ namespace FinanceExplorer.Tests
                     WebRequest.DefaultWebProxy = new WebProxy(server.Address);
                     var quote = new clsStockQuote();
                     quote.SetSymbol("NONE");
+
+                    Assert.Equal("N/A", quote.GetChange());
+                    Assert.Equal(0m, quote.GetQuote());
+                }
+
+                using (var server = new LoopbackServer("\"ACME\",N/A,\"N/A\",\"N/A\",+0.56,\"N/A\",N/A,N/A,N/A,N/A,N/A,N/A\r\n"))
+                {
+                    WebRequest.DefaultWebProxy = new WebProxy(server.Address);
+                    var quote = new clsStockQuote();
+                    quote.SetSymbol("ACME");
 
                     Assert.Equal("N/A", quote.GetChange());
                     Assert.Equal(0m, quote.GetQuote());

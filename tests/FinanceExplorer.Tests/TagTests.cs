@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Nortetro.FinanceExplorer;
 using Xunit;
 
@@ -15,6 +16,7 @@ namespace FinanceExplorer.Tests
             Assert.True(byNumber.Equals(byText));
             Assert.False(byNumber == new Tag(Views.Investment, 5));
             Assert.False(byNumber == new Tag(Views.Trans, 6));
+            Assert.Contains(byText, new HashSet<Tag> { byNumber });
         }
 
         [Fact]
