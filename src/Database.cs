@@ -337,7 +337,7 @@ namespace Nortetro.FinanceExplorer
         /// <param name="toPeriod"></param>
         public void CopyBudget(int toYear, int toPeriod)
         {
-            DataTable prev = Fill("SELECT TOP 1 Year, Period FROM Budget WHERE Year < @p0 OR (Year = @p1 AND Period < @p2) AND Category <> '" + Mfe.NONECATEGORY + "' ORDER BY Year DESC, Period DESC", toYear, toYear, toPeriod);
+            DataTable prev = Fill("SELECT TOP 1 Year, Period FROM Budget WHERE (Year < @p0 OR (Year = @p1 AND Period < @p2)) AND Category <> '" + Mfe.NONECATEGORY + "' ORDER BY Year DESC, Period DESC", toYear, toYear, toPeriod);
             if (prev.Rows.Count > 0)
             {
                 CopyBudget((int)prev.Rows[0]["Year"], (int)prev.Rows[0]["Period"], toYear, toPeriod);
@@ -574,7 +574,7 @@ namespace Nortetro.FinanceExplorer
                     break;
 
                 case Views.Loan:
-                    dataTable = Fill("SELECT SUM( OriginalAmount - PaidAmount ) AS TotAmount FROM Loan");
+                    dataTable = Fill("SELECT SUM( OriginalAmount - PaidAmount ) AS TotAmount FROM Loan WHERE AccountID = @p0", Globals.View.GetAccountID());
                     total1 = NotNull<decimal>(dataTable.Rows[0]["TotAmount"]);
                     break;
             }
