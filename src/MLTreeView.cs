@@ -233,12 +233,14 @@ namespace Nortetro.FinanceExplorer
         public void SelectItem(TreeViewItem tn, bool fireEvent)
         {
             // With fireEvent false, the handler is detached while the selection is made, so no
-            // veto or change event reaches listeners.
-            InhibitTreeNodeSelect = !fireEvent;
+            // veto or change event reaches listeners; with true it stays attached once.
+            if (!fireEvent)
+                InhibitTreeNodeSelect = true;
 
             SelectItem(tn);
 
-            InhibitTreeNodeSelect = fireEvent;
+            if (!fireEvent)
+                InhibitTreeNodeSelect = false;
         }
 
         public void SelectItem(TreeViewItem tn)
