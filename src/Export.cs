@@ -66,8 +66,8 @@ namespace Nortetro.FinanceExplorer {
                                     "<TRNAMT>" + ExportDecimal(dr["Amount"]) + "" +
                                     "<FITID>" + (Database.IsNullOrEmpty(dr["FITID"]) ? "MLFE" + i.ToString(CultureInfo.InvariantCulture) : (string)dr["FITID"]) +
                                     (!Database.IsNullOrEmpty(dr["CheckID"]) ? "<CHECKNUM>" + (string)dr["CheckID"] : "") +
-                                    "<NAME>" + Database.GetString(dr["Description"]) +
-                                    "<MEMO>" + Database.GetString(dr["PayeeName"]) +
+                                    "<NAME>" + EscapeSgml(Database.GetString(dr["Description"])) +
+                                    "<MEMO>" + EscapeSgml(Database.GetString(dr["PayeeName"])) +
                                     "</STMTTRN>";
                 }
 
@@ -131,6 +131,10 @@ namespace Nortetro.FinanceExplorer {
                     sw.WriteLine(line);
                 }
             }
+        }
+
+        private static string EscapeSgml(string text) {
+            return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
         }
 
         private static string ExportDecimal(object value) {

@@ -296,7 +296,7 @@ namespace Nortetro.FinanceExplorer {
         }
 
         private string GetTagString(string line, string tag) {
-            return ReadTag(line, tag).Replace("&amp;", "&");
+            return ReadTag(line, tag).Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
         }
 
         private string ReadTag(string line, string tag) {
