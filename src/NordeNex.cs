@@ -130,6 +130,7 @@ namespace Nortetro.FinanceExplorer
                 e.Cancel = true;
                 wpfGrid.CancelEdit(DataGridEditingUnit.Row);
             }
+            lastEditText = null;
         }
         private void WpfGrid_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
@@ -235,7 +236,7 @@ namespace Nortetro.FinanceExplorer
 
             if (content is ComboBox comboBox) return comboBox.Text;
 
-            return ((TextBlock)content).Text;
+            return (content as TextBlock)?.Text;
         }
 
         public void Update(DataRow row)
@@ -524,7 +525,7 @@ namespace Nortetro.FinanceExplorer
         public void SetColumnReadOnly(int columnID, bool readOnly)
         {
             wpfGrid.Columns[columnID].IsReadOnly = readOnly;
-            this.SetStyle(columnID, Control.IsTabStopProperty, false);
+            this.SetStyle(columnID, Control.IsTabStopProperty, !readOnly);
         }
 
         public void SetColumnHidden(int columnID)
@@ -619,7 +620,7 @@ namespace Nortetro.FinanceExplorer
         }
         private void RefreshCalculatedColumns(DataGridRow row)
         {
-            RefreshCalculatedColumns(wpfGrid.Items.IndexOf(row));
+            RefreshCalculatedColumns(row.GetIndex());
         }
         private void RefreshCalculatedColumns(int row)
         {
