@@ -31,7 +31,7 @@ namespace Nortetro.FinanceExplorer
 			{
 				// Thrown objects that are not Exceptions are logged by their string form.
 				Log.Write(e.ExceptionObject.ToString());
-				msg = e.ToString();
+				msg = e.ExceptionObject.ToString();
 			}
 			MessageBox.Show(msg, "Unexpected Error", MessageBoxButton.OK, MessageBoxImage.Error);
 

@@ -33,6 +33,7 @@ namespace Nortetro.FinanceExplorer {
                         break;
                     default:
                         Globals.frmController.MessageBox(@"Invalid file format.", MessageBoxImage.Hand);
+                        Globals.frmController.StatusBar.PopStatusText();
                         return;
                 }
 

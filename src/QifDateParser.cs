@@ -6,7 +6,7 @@ namespace Nortetro.FinanceExplorer
 {
     class QifDateParser
     {
-        private static readonly DateTime defaultDate = DateTime.Now.Date;
+        private static DateTime defaultDate => DateTime.Now.Date;
         private static readonly int twoDigitYearMax = DateTimeFormatInfo.CurrentInfo.Calendar.TwoDigitYearMax;
 
         // These are the date formats used in QIF files.

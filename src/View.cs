@@ -545,6 +545,8 @@ namespace Nortetro.FinanceExplorer
 			     switch (mView)
 			    {
 			            case Views.Home:
+			            case Views.ReportHome:
+			            case Views.Report:
 					        mAccountAvailable = false;
 					        break;
 					
