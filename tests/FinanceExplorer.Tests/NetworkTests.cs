@@ -85,24 +85,17 @@ namespace FinanceExplorer.Tests
                     Assert.Equal("+0.56", quote.GetChange());
                 }
 
-                using (var server = new LoopbackServer("Missing Symbols List."))
+                foreach (var reply in new[] { "Missing Symbols List.", "\"ACME\",N/A,\"N/A\",\"N/A\",+0.56,\"N/A\",N/A,N/A,N/A,N/A,N/A,N/A\r\n" })
                 {
-                    WebRequest.DefaultWebProxy = new WebProxy(server.Address);
-                    var quote = new clsStockQuote();
-                    quote.SetSymbol("NONE");
+                    using (var server = new LoopbackServer(reply))
+                    {
+                        WebRequest.DefaultWebProxy = new WebProxy(server.Address);
+                        var quote = new clsStockQuote();
+                        quote.SetSymbol("ACME");
 
-                    Assert.Equal("N/A", quote.GetChange());
-                    Assert.Equal(0m, quote.GetQuote());
-                }
-
-                using (var server = new LoopbackServer("\"ACME\",N/A,\"N/A\",\"N/A\",+0.56,\"N/A\",N/A,N/A,N/A,N/A,N/A,N/A\r\n"))
-                {
-                    WebRequest.DefaultWebProxy = new WebProxy(server.Address);
-                    var quote = new clsStockQuote();
-                    quote.SetSymbol("ACME");
-
-                    Assert.Equal("N/A", quote.GetChange());
-                    Assert.Equal(0m, quote.GetQuote());
+                        Assert.Equal("N/A", quote.GetChange());
+                        Assert.Equal(0m, quote.GetQuote());
+                    }
                 }
             }
             finally
