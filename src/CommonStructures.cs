@@ -99,8 +99,8 @@ namespace Nortetro.FinanceExplorer
     /// </summary>
     internal enum Column
     {
-        PartPremium = COL_BUDGET.Budgeted,
-        WholePremium = COL_BUDGET.Actual
+        Budgeted = COL_BUDGET.Budgeted,
+        Actual = COL_BUDGET.Actual
     }
     #endregion
 

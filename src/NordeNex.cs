@@ -605,7 +605,7 @@ namespace Nortetro.FinanceExplorer
                 {
                     for (var j = 0; j < 2; j++)
                     {
-                        var columnID = (j == 0) ? (int)Column.PartPremium : (int)Column.WholePremium;
+                        var columnID = (j == 0) ? (int)Column.Budgeted : (int)Column.Actual;
                         var groupingValue = GetCellValueString(i - 1, groupColumnID);
 
                         object value = null;
