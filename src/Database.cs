@@ -259,7 +259,7 @@ namespace Nortetro.FinanceExplorer
                     if (DbIsNullOrEmpty(row[Col_Budget_Category]))
                     {
                         errorMessage = "Please enter a category.";
-                        columnID = Col_Account_Description;
+                        columnID = Col_Budget_Category;
                         return false;
                     }
 
@@ -276,7 +276,7 @@ namespace Nortetro.FinanceExplorer
                     if (categoryExists)
                     {
                         errorMessage = "That category already exists.";
-                        columnID = Col_Account_Description;
+                        columnID = Col_Budget_Category;
                         return false;
                     }
 

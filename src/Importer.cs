@@ -111,8 +111,8 @@ namespace Nortetro.FinanceExplorer {
 
                     string checkID = ReadTag(body, @"<CHECKNUM>");
                     // If checkID is non-existent it may be 0 (decimal)
-                    int ntmp;
-                    if (int.TryParse(checkID, out ntmp) && (ntmp == 0))
+                    int checkNumber;
+                    if (int.TryParse(checkID, out checkNumber) && (checkNumber == 0))
                         checkID = "";
 
                     string postDate = ReadTag(body, @"<DTPOSTED>");
@@ -168,7 +168,7 @@ namespace Nortetro.FinanceExplorer {
             int view = 0;
 
             bool startNewTransaction = true;
-            string dateFormat = DateTimeExtensions.GetFormattedUTC();
+            string importFitID = DateTimeExtensions.GetFormattedUTC();
 
             using (StreamReader sr = new StreamReader(fileName)) {
                 while ((line = sr.ReadLine()) != null) {
@@ -209,7 +209,7 @@ namespace Nortetro.FinanceExplorer {
                         if (view == 1) {
                             if (!startNewTransaction) {
                                 decimal amt;
-                                int year;
+                                int checkNumber;
 
                                 switch (tag) {
                                     case 'O': // Cleared status
@@ -226,7 +226,7 @@ namespace Nortetro.FinanceExplorer {
                                         amount = amt;
                                         break;
                                     case 'N': // Num (check number)
-                                        if (int.TryParse(str, out year) && year == 0) {
+                                        if (int.TryParse(str, out checkNumber) && checkNumber == 0) {
                                             continue;
                                         }
                                         checkID = str;
@@ -248,14 +248,14 @@ namespace Nortetro.FinanceExplorer {
                                 bool duplicate;
                                 if (checkID == "") {
                                     string where = "AccountID = @p0 AND PostDate = @p1 AND Amount = @p2 AND PayeeName = @p3 AND FITID <> @p4";
-                                    duplicate = Globals.db.RowExists(@"Trans", where, new object[] { accountID, postDate, amount, memo, dateFormat });
+                                    duplicate = Globals.db.RowExists(@"Trans", where, new object[] { accountID, postDate, amount, memo, importFitID });
                                 } else {
                                     string where = "AccountID = @p0 AND PostDate = @p1 AND Amount = @p2 AND CheckID = @p3 AND PayeeName = @p4 AND FITID <> @p5";
-                                    duplicate = Globals.db.RowExists(@"Trans", where, new object[] { accountID, postDate, amount, checkID, memo, dateFormat });
+                                    duplicate = Globals.db.RowExists(@"Trans", where, new object[] { accountID, postDate, amount, checkID, memo, importFitID });
                                 }
                                 if (!duplicate) {
                                     Globals.db.CreateBudgetEntry(cat, postDate.Year, postDate.Month, "(none)", 0);
-                                    Globals.db.CreateTransaction(accountID, dateFormat, checkID, postDate, amount, (payee == "" ? "(Blank)" : payee), memo, cat);
+                                    Globals.db.CreateTransaction(accountID, importFitID, checkID, postDate, amount, (payee == "" ? "(Blank)" : payee), memo, cat);
                                 }
                             }
                         } else if (view == 2) {

@@ -18,9 +18,9 @@ namespace Nortetro.FinanceExplorer
         public void Refresh()
         {
             // Accounts
-            string sReplace = "select Description, Type, Sequence, (OpeningBalance + CurrentBalance) as TotBalance from Account order by Type, Description";
+            string sql = "select Description, Type, Sequence, (OpeningBalance + CurrentBalance) as TotBalance from Account order by Type, Description";
 
-            DataTable dtAccounts = Globals.db.Fill(sReplace);
+            DataTable dtAccounts = Globals.db.Fill(sql);
 
             string sAccounts = "";
             decimal dNetWorth = 0;
@@ -32,9 +32,9 @@ namespace Nortetro.FinanceExplorer
             }
 
             // Quotes
-            sReplace = "select StockSymbol, LastPrice from Investment order by StockSymbol";
+            sql = "select StockSymbol, LastPrice from Investment order by StockSymbol";
 
-            DataTable dtQuotes = Globals.db.Fill(sReplace);
+            DataTable dtQuotes = Globals.db.Fill(sql);
 
             string sInvestments = "";
 

@@ -52,11 +52,11 @@ namespace Nortetro.FinanceExplorer
                 return false;
             }
 
-            string australianDate = ExpandQifYear(s);
+            string expandedDate = ExpandQifYear(s);
 
             foreach (DateTimeFormatInfo info in formats)
             {
-                if (DateTime.TryParse(australianDate, info, DateTimeStyles.None, out result))
+                if (DateTime.TryParse(expandedDate, info, DateTimeStyles.None, out result))
                     return true;
             }
             result = new DateTime();
@@ -79,18 +79,18 @@ namespace Nortetro.FinanceExplorer
             // At this point, the date contains an apostrophe that is
             // not the last char. Take a substring from that point to the end.
             string yearSubstring = dateString.Substring(markPos + 1);
-            var apostrophePos = 0;
+            var yearEnd = 0;
 
             // Advance past whitespace.
-            while (apostrophePos < yearSubstring.Length && Char.IsWhiteSpace(yearSubstring[apostrophePos]))
-                apostrophePos++;
+            while (yearEnd < yearSubstring.Length && Char.IsWhiteSpace(yearSubstring[yearEnd]))
+                yearEnd++;
 
             // Advance past digits.
-            while (apostrophePos < yearSubstring.Length && Char.IsDigit(yearSubstring[apostrophePos]))
-                apostrophePos++;
+            while (yearEnd < yearSubstring.Length && Char.IsDigit(yearSubstring[yearEnd]))
+                yearEnd++;
 
             // Truncate the substring at the first non-digit, if any.
-            yearSubstring = yearSubstring.Substring(0, apostrophePos);
+            yearSubstring = yearSubstring.Substring(0, yearEnd);
             yearSubstring = yearSubstring.Trim();
 
             var twoDigitYear = 0;
@@ -107,7 +107,7 @@ namespace Nortetro.FinanceExplorer
 
             // Modify the date string replacing the original two digit year
             // with a four digit year.
-            return dateString.Remove(markPos, apostrophePos + 1)
+            return dateString.Remove(markPos, yearEnd + 1)
                              .Insert(markPos, "-" + twoDigitYear.ToString(CultureInfo.InvariantCulture));
         }
 

@@ -443,10 +443,10 @@ namespace Nortetro.FinanceExplorer
 
 			public void RefreshTree()
 			{
-				var dictionary = frmController.TreeView.GetNodeTag();
+				var selectedTag = frmController.TreeView.GetNodeTag();
                 BuildTree();
 				// restore to previously selected node
-                currentNode = frmController.TreeView.GetNode(dictionary);
+                currentNode = frmController.TreeView.GetNode(selectedTag);
 			    frmController.TreeView.SelectItem(currentNode, false);
             }
 
