@@ -529,7 +529,7 @@ namespace Nortetro.FinanceExplorer
             DataTable dataTable = mGrid.Bind(table, selectCommand, updateCommand, deleteCommand);
             if (view == Views.Account)
             {
-                dataTable.Columns[3].Expression = "OpeningBalance + CurrentBalance";
+                dataTable.Columns[COL_ACCOUNT.TotBalance].Expression = "OpeningBalance + CurrentBalance";
             }
             return dataTable;
         }

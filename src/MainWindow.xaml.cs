@@ -189,22 +189,22 @@ namespace Nortetro.FinanceExplorer
 				if(Grid.GetBindingPath(e.Column) == "Amount")
 				{
 					// The value is read from the editing element, because the edit has not been
-					// committed to the cell yet. Example: column 6 holds 250 and the user types
-					// 100, so column 7 becomes 150.
+					// committed to the cell yet. Example: the actual sum is 250 and the user types
+					// 100, so the difference becomes 150.
 					if(decimal.TryParse(Grid.GetScreenValue(e.EditingElement), out newValue))
 					{
-						decimal amountTotal = Grid.GetCellValueDecimal(6);
-						Grid.SetCellValue(7, amountTotal - newValue);
+						decimal amountTotal = Grid.GetCellValueDecimal(COL_BUDGET.Actual);
+						Grid.SetCellValue(COL_BUDGET.Difference, amountTotal - newValue);
 					}
 				}
 			}
 			else if(view.GetView() == Views.Investment)
 			{
-				// The total is set only when both inputs are present. Example: column 5 holds 10
-				// and column 4 holds 12.5, so column 6 becomes 125.
-				if(!Grid.IsCellValueNull(5) && !Grid.IsCellValueNull(4))
+				// The total is set only when both inputs are present. Example: a last price of 10
+				// and a quantity of 12.5 give a total of 125.
+				if(!Grid.IsCellValueNull(COL_INVESTMENT.LastPrice) && !Grid.IsCellValueNull(COL_INVESTMENT.Quantity))
 				{	// set new total
-					Grid.SetCellValue(6, Grid.GetCellValueDecimal(5) * Grid.GetCellValueDecimal(4));
+					Grid.SetCellValue(COL_INVESTMENT.Total, Grid.GetCellValueDecimal(COL_INVESTMENT.LastPrice) * Grid.GetCellValueDecimal(COL_INVESTMENT.Quantity));
 				}
 			}
 		}
@@ -230,18 +230,18 @@ namespace Nortetro.FinanceExplorer
 		{
 			if(view.GetView() == Views.Trans)
 			{
-				// A non-empty value in column 4 of a transaction that is not yet in that column's
+				// A non-empty category of a transaction that is not yet in the category column's
 				// value list is added to it before the row is saved.
-				if(Grid.GetCellValueString(4) != "" && !Grid.ValueItemExists(4))
+				if(Grid.GetCellValueString(COL_TRANS.Category) != "" && !Grid.ValueItemExists(COL_TRANS.Category))
 				{
-					Grid.AddValueItem(4, Grid.GetCellValueString(4));
+					Grid.AddValueItem(COL_TRANS.Category, Grid.GetCellValueString(COL_TRANS.Category));
 				}
 			}
 		}
 		
 		/// <summary>
 		/// For a budget row, the text lists every transaction in the current year and period whose
-		/// category equals the row's first column. Only accounts with BudgetInclude set count. In
+		/// category equals the row's category. Only accounts with BudgetInclude set count. In
 		/// every other view the text stays empty.
 		/// </summary>
 		void Grid_ToolTipOpening(NordeNex sender, DataRow row, out string text)
@@ -251,7 +251,7 @@ namespace Nortetro.FinanceExplorer
 			if(view.GetView() == Views.Budget)
 			{
 				// get all of the transactions that went into the monthly total
-				DataTable table = Globals.db.Fill("SELECT PostDate, Trans.Description, Amount FROM Account INNER JOIN Trans ON Account.AccountID = Trans.AccountID WHERE Account.BudgetInclude = true AND Year = @p0 AND Period = @p1 AND Trans.Category = @p2", view.GetYear(), view.GetPeriod(), row[0]);
+				DataTable table = Globals.db.Fill("SELECT PostDate, Trans.Description, Amount FROM Account INNER JOIN Trans ON Account.AccountID = Trans.AccountID WHERE Account.BudgetInclude = true AND Year = @p0 AND Period = @p1 AND Trans.Category = @p2", view.GetYear(), view.GetPeriod(), row[COL_BUDGET.Category]);
 				text = "Number of transactions: " + table.Rows.Count;
 				foreach(DataRow trans in table.Rows)
 				{
@@ -263,13 +263,13 @@ namespace Nortetro.FinanceExplorer
 		}
 		
 		/// <summary>
-		/// Column 1 shows the budgeted sum for the group. Every other column shows the sum of
+		/// The Budgeted column shows the group's budgeted sum. Every other column shows the sum of
 		/// actual transactions joined to the budget by category, year and period, and an empty sum
 		/// there becomes 0.
 		/// </summary>
 		void Grid_FetchGroupFooterValue(NordeNex sender, int columnID, string groupingValue, out object value)
 		{
-			if(columnID == 1)
+			if(columnID == (int)Column.Budgeted)
 			{
 				DataTable table = Globals.db.Fill("SELECT SUM(Amount) AS TotAmount FROM Budget WHERE Year = @p0 AND Period = @p1 AND CategoryGroup = @p2", view.GetYear(), view.GetPeriod(), groupingValue);
 				value = table.Rows[0]["TotAmount"];
@@ -301,17 +301,17 @@ namespace Nortetro.FinanceExplorer
 		
 		void OnMoveToNextMonth()
 		{
-			// Columns 10 and 11 of the current row identify the transaction. The last argument
+			// The row's Sequence and SubSequence identify the transaction. The last argument
 			// shifts it by one month forward, or by -1 back. Requery reloads the grid and the
 			// totals follow.
-			Globals.db.MoveMonth(Grid.GetCellValueInt(10), Grid.GetCellValueInt(11), 1);
+			Globals.db.MoveMonth(Grid.GetCellValueInt(COL_TRANS.Sequence), Grid.GetCellValueInt(COL_TRANS.SubSequence), 1);
 			Grid.Requery(0);
 			view.RefreshTotals();
 		}
 
 		void OnMoveToPreviousMonth()
 		{
-			Globals.db.MoveMonth(Grid.GetCellValueInt(10), Grid.GetCellValueInt(11), -1);
+			Globals.db.MoveMonth(Grid.GetCellValueInt(COL_TRANS.Sequence), Grid.GetCellValueInt(COL_TRANS.SubSequence), -1);
 			Grid.Requery(0);
 			view.RefreshTotals();
 		}
@@ -321,17 +321,17 @@ namespace Nortetro.FinanceExplorer
 			decimal split1;
             decimal split2;
 			
-			// The dialog is given the amount in column 2 and the text in column 1, and returns the
+			// The dialog is given the row's amount and description, and returns the
 			// two parts. Pending edits are committed before the database split; if that commit
 			// fails, nothing is split.
-			if(frmSplit.Split(Grid.GetCellValueDecimal(2), Grid.GetCellValueString(1), out split1, out split2))
+			if(frmSplit.Split(Grid.GetCellValueDecimal(COL_TRANS.Amount), Grid.GetCellValueString(COL_TRANS.Description), out split1, out split2))
 			{
 				if(!Grid.AcceptChanges())
 				{
 					return;
 				}
 
-				Globals.db.SplitTransaction(Grid.GetCellValueInt(10), Grid.GetCellValueInt(11), split1, split2);
+				Globals.db.SplitTransaction(Grid.GetCellValueInt(COL_TRANS.Sequence), Grid.GetCellValueInt(COL_TRANS.SubSequence), split1, split2);
 				Grid.Requery(1);
 			}
 		}

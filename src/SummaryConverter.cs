@@ -19,7 +19,7 @@ namespace Nortetro.FinanceExplorer
         {
             if (param == "sum1")
             {
-                return currency.Format(cvg.Items.Sum(x => GetValue(((DataRowView)x)[1])));
+                return currency.Format(cvg.Items.Sum(x => GetValue(((DataRowView)x)[COL_BUDGET.Budgeted])));
             }
             else
             {

@@ -117,7 +117,7 @@ namespace Nortetro.FinanceExplorer
 			    switch (mView)
 			    {
 			        case Views.Account:
-			            return(mGrid.GetCellValueString(1));
+			            return(mGrid.GetCellValueString(COL_ACCOUNT.AccountId));
 			        case Views.Investment:
 			        case Views.Loan:
 			        case Views.Trans:
@@ -132,7 +132,7 @@ namespace Nortetro.FinanceExplorer
                 switch (mView)
                 {
                     case Views.Account:
-                        return (mGrid.GetCellValueInt(4));
+                        return (mGrid.GetCellValueInt(COL_ACCOUNT.Sequence));
                     case Views.Investment:
                     case Views.Loan:
                     case Views.Trans:
@@ -329,96 +329,96 @@ namespace Nortetro.FinanceExplorer
 				switch (mView)
 				{
 					case Views.Budget:
-						mGrid.SetColumnPosition(6, mGrid.GetColumnPosition(5));
-						mGrid.SetColumnReadOnly(6, true);
-						mGrid.SetColumnPosition(7, mGrid.GetColumnPosition(5));
-						mGrid.SetColumnReadOnly(7, true);
+						mGrid.SetColumnPosition(COL_BUDGET.Actual, mGrid.GetColumnPosition(COL_BUDGET.Group));
+						mGrid.SetColumnReadOnly(COL_BUDGET.Actual, true);
+						mGrid.SetColumnPosition(COL_BUDGET.Difference, mGrid.GetColumnPosition(COL_BUDGET.Group));
+						mGrid.SetColumnReadOnly(COL_BUDGET.Difference, true);
 
-						mGrid.SetColumnCaption(5, "Group");
-						mGrid.SetColumnCaption(0, "Category");
-						mGrid.SetColumnCaption(1, "Budgeted");
-                        mGrid.SetColumnCaption(6, "Actual");
-						mGrid.SetColumnCaption(7, "Difference");
-						mGrid.SetColumnHidden(2);
-						mGrid.SetColumnHidden(3);
-						mGrid.SetColumnHidden(4);
+						mGrid.SetColumnCaption(COL_BUDGET.Group, "Group");
+						mGrid.SetColumnCaption(COL_BUDGET.Category, "Category");
+						mGrid.SetColumnCaption(COL_BUDGET.Budgeted, "Budgeted");
+                        mGrid.SetColumnCaption(COL_BUDGET.Actual, "Actual");
+						mGrid.SetColumnCaption(COL_BUDGET.Difference, "Difference");
+						mGrid.SetColumnHidden(COL_BUDGET.Sequence);
+						mGrid.SetColumnHidden(COL_BUDGET.Year);
+						mGrid.SetColumnHidden(COL_BUDGET.Period);
 
 						frmController.lblTotal.Text = "Month to date:";
                         frmController.txtTotal2.Visibility = Visibility.Visible;
 
-                        mGrid.SummaryColumns.Add(1);
-					    mGrid.SummaryColumns.Add(6);
+                        mGrid.SummaryColumns.Add(COL_BUDGET.Budgeted);
+					    mGrid.SummaryColumns.Add(COL_BUDGET.Actual);
 						break;
 
 					case Views.Account:
-						mGrid.SetColumnCaption(0, "Description");
-						mGrid.SetColumnCaption(1, "Account #");
-						mGrid.SetColumnCaption(2, "Opening Balance");
-						mGrid.SetColumnCaption(3, "Current Balance");
-						mGrid.SetColumnHidden(4);
-						mGrid.SetColumnHidden(5);
-						mGrid.SetColumnHidden(6);
+						mGrid.SetColumnCaption(COL_ACCOUNT.Description, "Description");
+						mGrid.SetColumnCaption(COL_ACCOUNT.AccountId, "Account #");
+						mGrid.SetColumnCaption(COL_ACCOUNT.OpeningBalance, "Opening Balance");
+						mGrid.SetColumnCaption(COL_ACCOUNT.TotBalance, "Current Balance");
+						mGrid.SetColumnHidden(COL_ACCOUNT.Sequence);
+						mGrid.SetColumnHidden(COL_ACCOUNT.Type);
+						mGrid.SetColumnHidden(COL_ACCOUNT.CurrentBalance);
 				
 						frmController.lblTotal.Text = "Totals:";
 						frmController.txtTotal2.Visibility = Visibility.Visible;
-					    mGrid.SummaryColumns.Add(2);
-					    mGrid.SummaryColumns.Add(3);
+					    mGrid.SummaryColumns.Add(COL_ACCOUNT.OpeningBalance);
+					    mGrid.SummaryColumns.Add(COL_ACCOUNT.TotBalance);
 						break;
 
 					case Views.Trans:
-						mGrid.SetColumnCaption(0, "Date");
-						mGrid.SetColumnCaption(1, "Description");
-						mGrid.SetColumnCaption(2, "Amount");
-						mGrid.SetColumnCaption(3, "Check #");
-						mGrid.SetColumnCaption(4, "Category");
-						mGrid.SetColumnHidden(6);
-						mGrid.SetColumnHidden(7);
-						mGrid.SetColumnHidden(8);
-						mGrid.SetColumnHidden(9);
-						mGrid.SetColumnHidden(10);
-						mGrid.SetColumnHidden(11);
+						mGrid.SetColumnCaption(COL_TRANS.PostDate, "Date");
+						mGrid.SetColumnCaption(COL_TRANS.Description, "Description");
+						mGrid.SetColumnCaption(COL_TRANS.Amount, "Amount");
+						mGrid.SetColumnCaption(COL_TRANS.CheckId, "Check #");
+						mGrid.SetColumnCaption(COL_TRANS.Category, "Category");
+						mGrid.SetColumnHidden(COL_TRANS.AccountId);
+						mGrid.SetColumnHidden(COL_TRANS.Year);
+						mGrid.SetColumnHidden(COL_TRANS.Period);
+						mGrid.SetColumnHidden(COL_TRANS.FitId);
+						mGrid.SetColumnHidden(COL_TRANS.Sequence);
+						mGrid.SetColumnHidden(COL_TRANS.SubSequence);
 
                         foreach (DataRow dr in Globals.db.Fill("SELECT Category FROM Budget WHERE Budget.Year = @p0 AND Period = @p1", GetYear(), GetPeriod()).Rows)
                         {
                             var category = (string) dr["Category"];
-                            mGrid.AddValueItem(4, category); // NOTE: Hard coding column # here
+                            mGrid.AddValueItem(COL_TRANS.Category, category);
                         }
 
 						frmController.lblTotal.Text = "Balance:";
 						frmController.txtTotal2.Visibility = Visibility.Collapsed;
-					    mGrid.SummaryColumns.Add(2);
+					    mGrid.SummaryColumns.Add(COL_TRANS.Amount);
 						break;
 
 					case Views.Investment:
-						mGrid.SetColumnCaption(0, "Symbol");
-						mGrid.SetColumnCaption(1, "Name");
-						mGrid.SetColumnCaption(2, "Purchase Date");
-						mGrid.SetColumnCaption(3, "Purchase Price");
-						mGrid.SetColumnCaption(4, "Quantity");
-						mGrid.SetColumnCaption(5, "Last Price");
-						mGrid.SetColumnCaption(6, "Total");
-						mGrid.SetColumnReadOnly(6, true);
-						mGrid.SetColumnHidden(7);
-						mGrid.SetColumnHidden(8);
+						mGrid.SetColumnCaption(COL_INVESTMENT.Symbol, "Symbol");
+						mGrid.SetColumnCaption(COL_INVESTMENT.Name, "Name");
+						mGrid.SetColumnCaption(COL_INVESTMENT.PurchaseDate, "Purchase Date");
+						mGrid.SetColumnCaption(COL_INVESTMENT.PurchasePrice, "Purchase Price");
+						mGrid.SetColumnCaption(COL_INVESTMENT.Quantity, "Quantity");
+						mGrid.SetColumnCaption(COL_INVESTMENT.LastPrice, "Last Price");
+						mGrid.SetColumnCaption(COL_INVESTMENT.Total, "Total");
+						mGrid.SetColumnReadOnly(COL_INVESTMENT.Total, true);
+						mGrid.SetColumnHidden(COL_INVESTMENT.AccountId);
+						mGrid.SetColumnHidden(COL_INVESTMENT.Sequence);
 	
 						frmController.lblTotal.Text = "Total Investment:";
 						frmController.txtTotal2.Visibility = Visibility.Collapsed;
-						mGrid.SummaryColumns.Add(6);
+						mGrid.SummaryColumns.Add(COL_INVESTMENT.Total);
 						break;
 
 					case Views.Loan:
-						mGrid.SetColumnCaption(0, "Description");
-						mGrid.SetColumnCaption(1, "Original Amount");
-						mGrid.SetColumnCaption(2, "Paid Amount");
-						mGrid.SetColumnCaption(3, "Interest %");
-						mGrid.SetColumnHidden(4);
-						mGrid.SetColumnHidden(5);
-						mGrid.SetColumnCaption(6, "Balance");
-						mGrid.SetColumnReadOnly(6, true);
+						mGrid.SetColumnCaption(COL_LOAN.Description, "Description");
+						mGrid.SetColumnCaption(COL_LOAN.Original, "Original Amount");
+						mGrid.SetColumnCaption(COL_LOAN.Paid, "Paid Amount");
+						mGrid.SetColumnCaption(COL_LOAN.Interest, "Interest %");
+						mGrid.SetColumnHidden(COL_LOAN.AccountId);
+						mGrid.SetColumnHidden(COL_LOAN.Sequence);
+						mGrid.SetColumnCaption(COL_LOAN.Balance, "Balance");
+						mGrid.SetColumnReadOnly(COL_LOAN.Balance, true);
 	
 						frmController.lblTotal.Text = "Total Loans:";
 						frmController.txtTotal2.Visibility = Visibility.Collapsed;
-						mGrid.SummaryColumns.Add(6);
+						mGrid.SummaryColumns.Add(COL_LOAN.Balance);
 						break;
 				}
 
