@@ -22,10 +22,10 @@ namespace Nortetro.FinanceExplorer
 			string msg;
 
 			// Write to log
-			if (e.ExceptionObject is Exception)
+			if (e.ExceptionObject is Exception ex)
 			{
-				Log.Write((Exception)e.ExceptionObject);
-				msg = ((Exception)e.ExceptionObject).Message;
+				Log.Write(ex);
+				msg = ex.Message;
 			}
 			else
 			{

@@ -140,9 +140,7 @@ namespace Nortetro.FinanceExplorer
 				return;
 			}
 
-			int row2 = row - 1;
-
-			MoveRow(row, row2);
+			MoveRow(row, row - 1);
 		}
 		private void downButton_Click(object sender, RoutedEventArgs e)
 		{
@@ -155,9 +153,7 @@ namespace Nortetro.FinanceExplorer
 				return;
 			}
 
-			int row2 = row + 1;
-
-			MoveRow(row, row2);
+			MoveRow(row, row + 1);
 		}
 		private void MoveRow(int rowId1, int rowId2)
 		{

@@ -61,7 +61,7 @@ namespace Nortetro.FinanceExplorer
             foreach (DataGridColumn col in gridColumns)
             {
                 var tableColumn = new TableColumn();
-                tableColumn.Width = new GridLength((double)col.Width.Value, GridUnitType.Star);
+                tableColumn.Width = new GridLength(col.Width.Value, GridUnitType.Star);
 
                 table.Columns.Add(tableColumn);
             }

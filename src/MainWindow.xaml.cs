@@ -360,7 +360,7 @@ namespace Nortetro.FinanceExplorer
 		
 		void OnCategoryRules()
 		{
-			Nortetro.FinanceExplorer.CategoryDialog dlg = new Nortetro.FinanceExplorer.CategoryDialog(this);
+			CategoryDialog dlg = new CategoryDialog(this);
 			dlg.ShowDialog();
 			view.Refresh();
 		}

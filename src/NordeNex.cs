@@ -278,7 +278,7 @@ namespace Nortetro.FinanceExplorer
         }
         public double GetRelativeColumnWidth(int columnID)
         {
-            return ((double)wpfGrid.Columns[columnID].Width.Value);
+            return wpfGrid.Columns[columnID].Width.Value;
         }
         public void SetColumnWidth(int columnID, double width)
         {
@@ -747,9 +747,7 @@ namespace Nortetro.FinanceExplorer
         }
         private object GetCellValueObject(int rowID, int columnID)
         {
-            object value = GetRow(rowID)[columnID];
-
-            return value;
+            return GetRow(rowID)[columnID];
         }
 
         /// <summary>
@@ -800,9 +798,9 @@ namespace Nortetro.FinanceExplorer
             
             var gotRow = Globals.db.Fill($"SELECT TOP 1 * FROM [{tableName.Replace("]", "]]")}] ORDER BY Sequence DESC");
 
-            foreach(var c in row.Table.Columns) 
+            foreach(DataColumn c in row.Table.Columns) 
             {
-                var colname = ((DataColumn)c).ColumnName;
+                var colname = c.ColumnName;
                 if (gotRow.Columns.Contains(colname))
                     row[colname] = gotRow.Rows[0][colname];
             }

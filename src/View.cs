@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using Nortetro.FinanceExplorer;
 
 namespace Nortetro.FinanceExplorer
 {
@@ -216,7 +215,7 @@ namespace Nortetro.FinanceExplorer
                     return;
                 for (int i = 0; i < viewStates[(int)mView].ColumnWidths.Length; i++)
                 {
-                    viewStates[(int)mView].ColumnWidths[i] = (double)mGrid.GetRelativeColumnWidth(i) / 100;
+                    viewStates[(int)mView].ColumnWidths[i] = mGrid.GetRelativeColumnWidth(i) / 100;
                 }
             }
 
