@@ -848,7 +848,7 @@ namespace Nortetro.FinanceExplorer
         /// </summary>
         /// <param name="rowID">The grid row id to resolve to the row set.</param>
         /// <returns></returns>
-        /// <remarks>If the row is a grective row, i.e. the add-new row, a new detatched row from the underlying table is returned.</remarks>   
+        /// <remarks>If the row is the add-new row, a new detatched row from the underlying table is returned.</remarks>   
         private DataRow GetRow(int rowID)
         {
             var row = wpfGrid.Items[rowID] as DataRowView;

@@ -10,7 +10,7 @@ namespace Nortetro.FinanceExplorer
 			return amount.ToString("C");
 		}
 
-		//Parse the contents into delicated currency value.
+		//Parse the contents into a currency value.
 		public static decimal Parse(string from, string decimalSeparator)
 		{
 			string localDecimalSeparator = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator;
