@@ -238,10 +238,10 @@ namespace Nortetro.FinanceExplorer
                 }
                 else
                 {
-                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[0] = 0.25;
-                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[1] = 0.20;
-                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[6] = 0.20;
-                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[7] = 0.20;
+                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[COL_BUDGET.Category] = 0.25;
+                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[COL_BUDGET.Budgeted] = 0.20;
+                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[COL_BUDGET.Actual] = 0.20;
+                   viewStates[VIEWSTATE_BUDGET].ColumnWidths[COL_BUDGET.Difference] = 0.20;
                 }
 
                 // Account
@@ -256,10 +256,10 @@ namespace Nortetro.FinanceExplorer
                 }
                 else
                 {
-                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[0] = 0.40;
-                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[1] = 0.20;
-                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[2] = 0.20;
-                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[3] = 0.00;
+                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[COL_ACCOUNT.Description] = 0.40;
+                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[COL_ACCOUNT.AccountId] = 0.20;
+                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[COL_ACCOUNT.OpeningBalance] = 0.20;
+                    viewStates[VIEWSTATE_ACCOUNT].ColumnWidths[COL_ACCOUNT.TotBalance] = 0.00;
                 }
 
                 // Trans
@@ -274,11 +274,11 @@ namespace Nortetro.FinanceExplorer
                 }
                 else
                 {
-                    viewStates[VIEWSTATE_TRANS].ColumnWidths[0] = 0.12;
-                    viewStates[VIEWSTATE_TRANS].ColumnWidths[1] = 0.30;
-                    viewStates[VIEWSTATE_TRANS].ColumnWidths[2] = 0.10;
-                    viewStates[VIEWSTATE_TRANS].ColumnWidths[3] = 0.10;
-                    viewStates[VIEWSTATE_TRANS].ColumnWidths[4] = 0.10;
+                    viewStates[VIEWSTATE_TRANS].ColumnWidths[COL_TRANS.PostDate] = 0.12;
+                    viewStates[VIEWSTATE_TRANS].ColumnWidths[COL_TRANS.Description] = 0.30;
+                    viewStates[VIEWSTATE_TRANS].ColumnWidths[COL_TRANS.Amount] = 0.10;
+                    viewStates[VIEWSTATE_TRANS].ColumnWidths[COL_TRANS.CheckId] = 0.10;
+                    viewStates[VIEWSTATE_TRANS].ColumnWidths[COL_TRANS.Category] = 0.10;
                 }
 
                 // Investment
@@ -293,12 +293,12 @@ namespace Nortetro.FinanceExplorer
                 }
                 else
                 {
-                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[0] = 0.10;
-                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[1] = 0.30;
-                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[2] = 0.10;
-                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[4] = 0.10;
-                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[3] = 0.10;
-                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[5] = 0.10;
+                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[COL_INVESTMENT.Symbol] = 0.10;
+                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[COL_INVESTMENT.Name] = 0.30;
+                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[COL_INVESTMENT.PurchaseDate] = 0.10;
+                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[COL_INVESTMENT.Quantity] = 0.10;
+                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[COL_INVESTMENT.PurchasePrice] = 0.10;
+                    viewStates[VIEWSTATE_INVESTMENT].ColumnWidths[COL_INVESTMENT.LastPrice] = 0.10;
                 }
 
                 // Loan
@@ -313,11 +313,11 @@ namespace Nortetro.FinanceExplorer
                 }
                 else
                 {
-                    viewStates[VIEWSTATE_LOAN].ColumnWidths[0] = 0.40;
-                    viewStates[VIEWSTATE_LOAN].ColumnWidths[1] = 0.16;
-                    viewStates[VIEWSTATE_LOAN].ColumnWidths[2] = 0.16;
-                    viewStates[VIEWSTATE_LOAN].ColumnWidths[3] = 0.10;
-                    viewStates[VIEWSTATE_LOAN].ColumnWidths[6] = 0.00;
+                    viewStates[VIEWSTATE_LOAN].ColumnWidths[COL_LOAN.Description] = 0.40;
+                    viewStates[VIEWSTATE_LOAN].ColumnWidths[COL_LOAN.Original] = 0.16;
+                    viewStates[VIEWSTATE_LOAN].ColumnWidths[COL_LOAN.Paid] = 0.16;
+                    viewStates[VIEWSTATE_LOAN].ColumnWidths[COL_LOAN.Interest] = 0.10;
+                    viewStates[VIEWSTATE_LOAN].ColumnWidths[COL_LOAN.Balance] = 0.00;
                 }
             }
 
