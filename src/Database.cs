@@ -36,9 +36,6 @@ namespace Nortetro.FinanceExplorer
         private const int Col_Trans_Period = 8;
         private const int Col_Trans_Sequence = 10;
 
-        private const int Col_Investment_Quantity = 4;
-        private const int Col_Investment_LastPrice = 5;
-        private const int Col_Investment_Total = 6;
         private const int Col_Investment_AccountID = 7;
         private const int Col_Loan_AccountID = 4;
 
@@ -291,9 +288,9 @@ namespace Nortetro.FinanceExplorer
 
                 case "Investment":
                     row[Col_Investment_AccountID] = Globals.View.GetAccountID();
-                    if (row[Col_Investment_LastPrice] != DBNull.Value && row[Col_Investment_Quantity] != DBNull.Value)
+                    if (row[COL_INVESTMENT.LastPrice] != DBNull.Value && row[COL_INVESTMENT.Quantity] != DBNull.Value)
                     {
-                        row[Col_Investment_Total] = (decimal)row[Col_Investment_LastPrice] * (decimal)row[Col_Investment_Quantity];
+                        row[COL_INVESTMENT.Total] = (decimal)row[COL_INVESTMENT.LastPrice] * (decimal)row[COL_INVESTMENT.Quantity];
                     }
                     break;
 
